@@ -53,7 +53,7 @@ public class StageData
         }
     }
 
-    public StageData(StageId stageId, string stageName, WaveData[] waves)
+    public StageData(StageId stageId, string stageName, params WaveData[] waves)
     {
         StageId = stageId;
         StageName = stageName;
