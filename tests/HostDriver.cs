@@ -17,15 +17,23 @@ public sealed class HostDriver : IDisposable
 {
     private readonly StringWriter output = new StringWriter();
 
-    public HostDriver(string prefsPath = null, int seed = 7)
+    public HostDriver(int seed = 7)
     {
-        PrefsPath = prefsPath ?? UsePrefsFile();
+        PrefsPath = UsePrefsFile();
         UnityEngine.Random.InitState(seed);
         Session = new HostSession(output);
     }
 
     public string PrefsPath { get; }
-    public HostSession Session { get; }
+    public HostSession Session { get; private set; }
+
+    /// <summary>
+    /// Starts the game again, as a new process would, on the same settings file.
+    /// </summary>
+    public void Restart()
+    {
+        Session = new HostSession(output);
+    }
 
     /// <summary>
     /// Points PlayerPrefs at a new empty file and forgets what the engine held.
