@@ -24,11 +24,7 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        private static string activeSceneName = "";
-
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-
-        public static Scene GetActiveScene() => new Scene { name = activeSceneName };
 
         /// <summary>
         /// Loads at the end of the frame. Only single loads are made by the game.
@@ -37,15 +33,9 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(string sceneName, LoadSceneMode mode) => EngineLoop.RequestSceneLoad(sceneName);
 
-        internal static void SetActiveScene(string sceneName) => activeSceneName = sceneName;
-
         internal static void RaiseSceneLoaded(string sceneName) => sceneLoaded?.Invoke(new Scene { name = sceneName }, LoadSceneMode.Single);
 
-        internal static void ResetState()
-        {
-            sceneLoaded = null;
-            activeSceneName = "";
-        }
+        internal static void ResetState() => sceneLoaded = null;
     }
 }
 

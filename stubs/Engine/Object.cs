@@ -50,8 +50,7 @@ namespace UnityEngine
 
         public static void DontDestroyOnLoad(Object target)
         {
-            GameObject gameObject = target as GameObject ?? (target as Component)?.gameObject;
-            if (gameObject != null)
+            if (target is GameObject gameObject)
             {
                 gameObject.transform.root.gameObject.keptAcrossLoads = true;
             }
@@ -75,11 +74,6 @@ namespace UnityEngine
                 if (findObjectsInactive == FindObjectsInactive.Exclude && !gameObject.activeInHierarchy)
                 {
                     continue;
-                }
-
-                if (gameObject is T asT)
-                {
-                    found.Add(asT);
                 }
 
                 foreach (Component component in gameObject.components)
@@ -135,7 +129,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public bool activeSelf => isActiveSelf;
         public bool activeInHierarchy => isActiveSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
@@ -310,11 +303,7 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
 

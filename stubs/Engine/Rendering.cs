@@ -53,17 +53,14 @@ namespace UnityEngine
 
     public class Texture2D : Object
     {
+        private readonly int width;
         private readonly Color[] pixels;
 
         public Texture2D(int width, int height)
         {
             this.width = width;
-            this.height = height;
             pixels = new Color[width * height];
         }
-
-        public int width { get; }
-        public int height { get; }
 
         public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
 
@@ -74,7 +71,6 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
 
         /// <summary>
@@ -103,7 +99,6 @@ namespace UnityEngine
         {
             return new Sprite
             {
-                texture = texture,
                 rect = rect,
                 pivot = Vector2.Scale(pivot, rect.size),
                 pixelsPerUnit = pixelsPerUnit
@@ -115,10 +110,7 @@ namespace UnityEngine
     {
         public Material(Shader shader)
         {
-            this.shader = shader;
         }
-
-        public Shader shader { get; }
     }
 
     public class Shader : Object

@@ -81,7 +81,7 @@ namespace UnityEngine
         private static readonly Dictionary<string, object> values = new Dictionary<string, object>();
         private static bool isLoaded;
 
-        public static string FilePath
+        private static string FilePath
         {
             get
             {
