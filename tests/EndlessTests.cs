@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using EngineStandIn;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -20,17 +19,17 @@ public class EndlessTests
 
         for (int wave = 2; wave <= 5; wave++)
         {
-            ClearUntil(game, $"ENDLESS\nWAVE {wave}\n");
+            game.ClearWavesUntil($"ENDLESS\nWAVE {wave}\n");
         }
 
-        ClearUntil(game, "WARNING");
+        game.ClearWavesUntil("WARNING");
         Assert.Contains("ENDLESS\nWAVE 6\nBOSS", game.Screen());
         Assert.True(game.WaitFor("BOSS HP", 1.5f));
         Object.FindFirstObjectByType<Boss>().TakeDamage(1000f);
         Assert.True(game.WaitFor("BOSS CLEAR", 3f));
         Assert.True(game.WaitFor("ENDLESS\nCOOLTIME", 1.5f));
 
-        ClearUntil(game, "ENDLESS\nWAVE 7\n");
+        game.ClearWavesUntil("ENDLESS\nWAVE 7\n");
     }
 
     [Fact]
@@ -83,16 +82,5 @@ public class EndlessTests
             Assert.All(cooldown.WaveData.Enemies, enemy => Assert.Equal(EnemyType.Basic, enemy.EnemyType));
             Assert.All(cooldown.WaveData.Enemies, enemy => Assert.InRange(enemy.LaneNumber, 1, 9));
         }
-    }
-
-    private static void ClearUntil(HostDriver game, string text)
-    {
-        for (int i = 0; i < 120 && !game.Screen().Contains(text); i++)
-        {
-            HostDriver.KillAllEnemies();
-            EngineLoop.RunSeconds(0.25f);
-        }
-
-        Assert.Contains(text, game.Screen());
     }
 }

@@ -95,6 +95,21 @@ public sealed class HostDriver : IDisposable
     }
 
     /// <summary>
+    /// Kills what the waves send, a quarter second at a time, until the screen shows the text, for
+    /// at most a minute of play.
+    /// </summary>
+    public void ClearWavesUntil(string text)
+    {
+        for (int i = 0; i < 240 && !Screen().Contains(text); i++)
+        {
+            KillAllEnemies();
+            EngineLoop.RunSeconds(0.25f);
+        }
+
+        Assert.Contains(text, Screen());
+    }
+
+    /// <summary>
     /// Kills every enemy on the field through Enemy.Die, split children included.
     /// </summary>
     public static void KillAllEnemies()

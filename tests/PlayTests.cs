@@ -1,5 +1,4 @@
 using System.Linq;
-using EngineStandIn;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -140,11 +139,7 @@ public class PlayTests
     {
         using HostDriver game = new HostDriver();
         game.Run(Title, "press enter", "press enter");
-        for (int i = 0; i < 240 && !game.Screen().Contains("WARNING"); i++)
-        {
-            HostDriver.KillAllEnemies();
-            EngineLoop.RunSeconds(0.25f);
-        }
+        game.ClearWavesUntil("WARNING");
 
         Assert.Contains("WAVE 5 / 5", game.Screen());
         Assert.True(game.WaitFor("BOSS HP", 1.5f));
@@ -187,11 +182,7 @@ public class PlayTests
         using HostDriver game = new HostDriver();
         game.StartRun(StageId.Stage1);
         Assert.Contains("STAGE 1", game.Screen());
-        for (int i = 0; i < 240 && Object.FindFirstObjectByType<Boss>() == null; i++)
-        {
-            HostDriver.KillAllEnemies();
-            EngineLoop.RunSeconds(0.25f);
-        }
+        game.ClearWavesUntil("BOSS HP");
 
         HostDriver.KillAllEnemies();
         game.Run("wait 0.5");
