@@ -6,7 +6,8 @@ public class PierceBoostLaser : MonoBehaviour
     private float damage = 4f;
     private float damageInterval = 0.1f;
     /// <summary>
-    /// Next allowed hit time per collider instance, so each target is ticked independently.
+    /// Next allowed hit time per target: a boss's colliders share the boss's entry, so each target
+    /// is ticked independently however many colliders it has.
     /// </summary>
     private readonly Dictionary<int, float> nextDamageTimes = new Dictionary<int, float>();
 
@@ -24,7 +25,7 @@ public class PierceBoostLaser : MonoBehaviour
             return;
         }
 
-        int colliderID = other.GetInstanceID();
+        int colliderID = GetTargetID(other);
         float nextDamageTime;
         if (nextDamageTimes.TryGetValue(colliderID, out nextDamageTime) && Time.time < nextDamageTime)
         {
@@ -43,7 +44,13 @@ public class PierceBoostLaser : MonoBehaviour
     {
         // Removal on exit lets a target re-entering be hit at once and keeps the dictionary from
         // growing.
-        nextDamageTimes.Remove(other.GetInstanceID());
+        nextDamageTimes.Remove(GetTargetID(other));
+    }
+
+    private static int GetTargetID(Collider2D other)
+    {
+        Boss boss = other.GetComponentInParent<Boss>();
+        return boss != null ? boss.GetInstanceID() : other.GetInstanceID();
     }
 
     private bool ApplyDamage(Collider2D other)

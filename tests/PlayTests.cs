@@ -135,6 +135,24 @@ public class PlayTests
     }
 
     [Fact]
+    public void ThePierceLaserTicksABossOncePerIntervalHoweverManyCollidersItHas()
+    {
+        using HostDriver game = new HostDriver();
+        game.StartRun(StageId.TestStage, ShipType.PIERCE, 6);
+        Assert.True(game.WaitFor("BOSS HP", 1.5f));
+        GameObject part = new GameObject("BossPart");
+        part.transform.SetParent(Object.FindFirstObjectByType<Boss>().transform, false);
+        part.AddComponent<BoxCollider2D>().isTrigger = true;
+        GameManager.Instance.AddBoost(100);
+        game.Run("press space", "wait 1");
+        int bossHp = BossHp(game, 200);
+
+        // 2.5 damage each 0.2 s: five ticks in a second, one more at most for the tick at its edge.
+        game.Run("wait 1");
+        Assert.InRange(bossHp - BossHp(game, 200), 10, 15);
+    }
+
+    [Fact]
     public void ClearingTheDemoStageBringsTheStage1BossThenMissionCompleteAndTheTitle()
     {
         using HostDriver game = new HostDriver();
