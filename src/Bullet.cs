@@ -230,10 +230,15 @@ public class Bullet : MonoBehaviour
 
     /// <summary>
     /// Checks run in order Enemy, BossMissile, Boss, and each returns, so one trigger contact deals
-    /// damage once and uses one pierce hit.
+    /// damage once and uses one pierce hit. A spent bullet deals no more damage.
     /// </summary>
     private void OnTriggerEnter2D(Collider2D other)
     {
+        if (remainingPierceHits <= 0)
+        {
+            return;
+        }
+
         Enemy enemy = other.GetComponent<Enemy>();
 
         if (enemy != null)
@@ -267,8 +272,8 @@ public class Bullet : MonoBehaviour
     {
         remainingPierceHits--;
 
-        // Destroy takes effect at end of frame, so further triggers in the same step may still
-        // land before the bullet disappears.
+        // Destroy takes effect at end of frame; further triggers in the same step are ignored
+        // because no pierce hits remain.
         if (remainingPierceHits <= 0)
         {
             Destroy(gameObject);
