@@ -111,10 +111,10 @@ public static class HyakkiUIUtility
 
         if (primaryFont != null)
         {
+            AddFallbackFont(primaryFont, japaneseFont);
             // Passing false keeps the primary's missing glyphs to a single warning, since the
             // fallback is expected to cover them.
             EnsureJapaneseGlyphs(primaryFont, "primary TMP font", false);
-            AddFallbackFont(primaryFont, japaneseFont);
             cachedUiFont = primaryFont;
             Debug.Log("HyakkiUIUtility: Loaded primary TMP font '" + primaryFont.name + "' from Resources/" + PrimaryFontResourcePath + ".");
         }
