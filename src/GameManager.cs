@@ -2558,7 +2558,7 @@ public class GameManager : MonoBehaviour
 
         if (CurrentStage == StageId.Endless)
         {
-            if (RankingManager.IsEndlessRankIn(resultFinalScore, selectedShip))
+            if (RankingManager.IsEndlessRankIn(resultFinalScore, endlessReachedWave, endlessKillCount, selectedShip))
             {
                 RankingManager.RegisterEndlessScore(resultFinalScore, endlessReachedWave, endlessKillCount, selectedShip);
                 AudioManager.Instance.PlayNewRecordSe();

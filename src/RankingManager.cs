@@ -117,7 +117,11 @@ public static class RankingManager
         return registered;
     }
 
-    public static bool IsEndlessRankIn(int score, ShipType shipType)
+    /// <summary>
+    /// A tie with fifth place ranks in as the table sorts it: by the higher wave, then by the
+    /// higher kill count.
+    /// </summary>
+    public static bool IsEndlessRankIn(int score, int reachedWave, int killCount, ShipType shipType)
     {
         List<EndlessRankingEntry> entries = LoadEndlessEntries(shipType);
 
@@ -126,7 +130,8 @@ public static class RankingManager
             return true;
         }
 
-        return score > entries[entries.Count - 1].Score;
+        EndlessRankingEntry last = entries[entries.Count - 1];
+        return score > last.Score || (score == last.Score && (reachedWave > last.ReachedWave || (reachedWave == last.ReachedWave && killCount > last.KillCount)));
     }
 
     /// <summary>
