@@ -974,6 +974,7 @@ public class PlayerController : MonoBehaviour
             return;
         }
 
+        Destroy(beam.material);
         Destroy(beam.gameObject);
         beam = null;
     }
