@@ -25,9 +25,9 @@ public class PierceBoostLaser : MonoBehaviour
             return;
         }
 
-        int colliderID = GetTargetID(other);
+        int targetID = GetTargetID(other);
         float nextDamageTime;
-        if (nextDamageTimes.TryGetValue(colliderID, out nextDamageTime) && Time.time < nextDamageTime)
+        if (nextDamageTimes.TryGetValue(targetID, out nextDamageTime) && Time.time < nextDamageTime)
         {
             return;
         }
@@ -36,7 +36,7 @@ public class PierceBoostLaser : MonoBehaviour
         // component are rechecked every stay.
         if (ApplyDamage(other))
         {
-            nextDamageTimes[colliderID] = Time.time + damageInterval;
+            nextDamageTimes[targetID] = Time.time + damageInterval;
         }
     }
 
