@@ -677,8 +677,8 @@ public class Boss : MonoBehaviour
     void FireMissile()
     {
         // Random.Range(6, 10) with ints yields 6..9.
-        int defenseDamage = Random.Range(6, 10);
-        BossMissile.CreateFromBoss(mainCamera, GetMissileLaunchPosition(), defenseDamage, missileDefenseDamage);
+        int specialLane = Random.Range(6, 10);
+        BossMissile.CreateFromBoss(mainCamera, GetMissileLaunchPosition(), specialLane, missileDefenseDamage);
     }
 
     // Stage3 BOSS「要塞」の同時発射用。すべての発射位置はBOSS中心付近だが、最終X座標だけ左右へ分散する。
