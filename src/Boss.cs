@@ -170,10 +170,9 @@ public class Boss : MonoBehaviour
         hasStage2PendingHpReinforcement = false;
 
         float worldUnitsPerPixel = GetWorldUnitsPerPixel(cameraToUse);
-        // Body width reuses the Stage5 snipe speed constant (220) as a pixel cap: the width is the
-        // smaller of 220 and 65% of the play-area width, so a 400-pixel-wide area gives min(220,
-        // 260) = 220 pixels.
-        float bodyWidthPixels = Mathf.Min(Stage5SnipeSpeedPixels, PlayAreaUtility.GetPlayAreaWidthPixels() * 0.65f);
+        // The body width is the smaller of 220 pixels and 65% of the play-area width, so a
+        // 400-pixel-wide area gives min(220, 260) = 220 pixels.
+        float bodyWidthPixels = Mathf.Min(220f, PlayAreaUtility.GetPlayAreaWidthPixels() * 0.65f);
         transform.localScale = new Vector3(
             bodyWidthPixels * worldUnitsPerPixel,
             80f * worldUnitsPerPixel,
