@@ -12,10 +12,6 @@ public class StarField : MonoBehaviour
     private const int SmallStarCount = 20;
     private const int MediumStarCount = 10;
     private const int LargeStarCount = 5;
-    /// <summary>
-    /// This value is also used in Star as the 0.2-unit margin beyond the play area's edges, so
-    /// changing it also moves where stars wrap.
-    /// </summary>
     private const float SmallStarSpeed = 0.2f;
     private const float MediumStarSpeed = 0.5f;
     private const float LargeStarSpeed = 1f;
@@ -23,6 +19,10 @@ public class StarField : MonoBehaviour
     /// A negative sorting order keeps the stars drawn behind sprites at the default order 0.
     /// </summary>
     private const int StarSortingOrder = -10;
+    /// <summary>
+    /// How far beyond the play area's bottom and top edges a star wraps, in world units.
+    /// </summary>
+    private const float StarWrapMargin = 0.2f;
 
     /// <summary>
     /// A static field, so one sprite and texture is shared by every star and every StarField
@@ -120,7 +120,7 @@ public class StarField : MonoBehaviour
             Bounds currentBounds = PlayAreaUtility.GetWorldBounds(mainCamera);
             // The star wraps only once it is 0.2 units below the bottom edge. This lets it leave
             // the view before it jumps.
-            if (transform.position.y < currentBounds.min.y - SmallStarSpeed)
+            if (transform.position.y < currentBounds.min.y - StarWrapMargin)
             {
                 ResetPosition(false);
             }
@@ -132,7 +132,7 @@ public class StarField : MonoBehaviour
             // プレイエリアの横幅の中からランダムなx座標に生成
             float x = Random.Range(currentBounds.min.x, currentBounds.max.x);
             // 初回はプレイエリア内のランダムなy、再配置時はプレイエリア上端の少し上
-            float y = randomizeY ? Random.Range(currentBounds.min.y, currentBounds.max.y) : currentBounds.max.y + SmallStarSpeed;
+            float y = randomizeY ? Random.Range(currentBounds.min.y, currentBounds.max.y) : currentBounds.max.y + StarWrapMargin;
             transform.position = new Vector3(x, y, 0f);
         }
     }
