@@ -477,32 +477,32 @@ public class Enemy : MonoBehaviour
             return;
         }
 
-        Vector3 screenPosition = mainCamera.WorldToViewportPoint(transform.position);
+        Vector3 viewportPosition = mainCamera.WorldToViewportPoint(transform.position);
         // The parent's x is snapped to the nearest special lane 6 to 9, and the two children go to
         // normal lanes 5 and 4 below it, e.g. special lane 7 gives normal lanes 2 and 3.
-        int parentLaneIndex = GetNearestSpecialLaneIndex(screenPosition.x);
+        int parentLaneNumber = GetNearestSpecialLaneNumber(viewportPosition.x);
 
         // Children appear at the parent's height, not at the spawn row.
-        Create(mainCamera, NormalLaneX(parentLaneIndex - 5), screenPosition.y, EnemyType.SplitChild);
-        Create(mainCamera, NormalLaneX(parentLaneIndex - 4), screenPosition.y, EnemyType.SplitChild);
+        Create(mainCamera, NormalLaneX(parentLaneNumber - 5), viewportPosition.y, EnemyType.SplitChild);
+        Create(mainCamera, NormalLaneX(parentLaneNumber - 4), viewportPosition.y, EnemyType.SplitChild);
     }
 
-    private int GetNearestSpecialLaneIndex(float viewportX)
+    private int GetNearestSpecialLaneNumber(float viewportX)
     {
-        int nearestLaneIndex = 6;
+        int nearestLaneNumber = 6;
         float nearestDistance = float.MaxValue;
 
-        for (int laneIndex = 6; laneIndex <= 9; laneIndex++)
+        for (int laneNumber = 6; laneNumber <= 9; laneNumber++)
         {
-            float distance = Mathf.Abs(viewportX - SpecialLaneX(laneIndex));
+            float distance = Mathf.Abs(viewportX - SpecialLaneX(laneNumber));
             if (distance < nearestDistance)
             {
                 nearestDistance = distance;
-                nearestLaneIndex = laneIndex;
+                nearestLaneNumber = laneNumber;
             }
         }
 
-        return nearestLaneIndex;
+        return nearestLaneNumber;
     }
 
     private float NormalLaneX(int lane)
