@@ -73,7 +73,7 @@ public class PlayerController : MonoBehaviour
     private float optionMoveTimer;
     private bool isOptionMoving;
     private bool areOptionsDeployed;
-    private bool isDeployingStandardOptions;
+    private bool isDeployingOptions;
     private LineRenderer leftPierceBeam;
     private LineRenderer rightPierceBeam;
     private LineRenderer leftPierceCoreBeam;
@@ -131,7 +131,7 @@ public class PlayerController : MonoBehaviour
             return;
         }
 
-        InitializeStandardOptions();
+        InitializeOptions();
         ApplySelectedShipSprites();
         PlaceAtBottomCenter();
     }
@@ -415,16 +415,16 @@ public class PlayerController : MonoBehaviour
 
         if (shipData.Type == ShipType.STANDARD)
         {
-            StartStandardOptionMove(true);
+            StartOptionMove(true);
         }
         else if (shipData.Type == ShipType.SPREAD)
         {
-            StartStandardOptionMove(true);
+            StartOptionMove(true);
         }
         else if (shipData.Type == ShipType.PIERCE)
         {
             ApplyPierceOptionLook(true);
-            StartStandardOptionMove(true);
+            StartOptionMove(true);
             CreatePierceBeams();
             CreatePierceLaser();
         }
@@ -455,12 +455,12 @@ public class PlayerController : MonoBehaviour
             boostGlow.transform.position = transform.position;
         }
 
-        UpdateStandardOptionMove();
+        UpdateOptionMove();
         UpdatePierceBeams();
         UpdatePierceLaser();
     }
 
-    private void InitializeStandardOptions()
+    private void InitializeOptions()
     {
         leftOptionTransform = transform.Find("LeftOption");
         rightOptionTransform = transform.Find("RightOption");
@@ -687,7 +687,7 @@ public class PlayerController : MonoBehaviour
         }
     }
 
-    private void StartStandardOptionMove(bool deploy)
+    private void StartOptionMove(bool deploy)
     {
         if (leftOptionTransform == null || rightOptionTransform == null)
         {
@@ -701,7 +701,7 @@ public class PlayerController : MonoBehaviour
             areOptionsDeployed = false;
         }
 
-        isDeployingStandardOptions = deploy;
+        isDeployingOptions = deploy;
         // Each move starts from the pods' current position, so turning boost off midway through
         // deploying reverses smoothly from wherever the pods are.
         leftOptionMoveStartLocalPosition = leftOptionTransform.localPosition;
@@ -713,7 +713,7 @@ public class PlayerController : MonoBehaviour
         isOptionMoving = true;
     }
 
-    private void UpdateStandardOptionMove()
+    private void UpdateOptionMove()
     {
         if (!isOptionMoving || leftOptionTransform == null || rightOptionTransform == null)
         {
@@ -735,7 +735,7 @@ public class PlayerController : MonoBehaviour
             // Pods count as deployed only after the move finishes, and only if boost is still on
             // for a ship that fires from them; pierce pods move out but never set this flag, so
             // they never fire bullets.
-            areOptionsDeployed = isDeployingStandardOptions && isBoostActive && (shipData.Type == ShipType.STANDARD || shipData.Type == ShipType.SPREAD);
+            areOptionsDeployed = isDeployingOptions && isBoostActive && (shipData.Type == ShipType.STANDARD || shipData.Type == ShipType.SPREAD);
         }
     }
 
@@ -988,7 +988,7 @@ public class PlayerController : MonoBehaviour
             // beams and a pod look to undo.
             if (shipData.Type == ShipType.STANDARD || shipData.Type == ShipType.PIERCE || shipData.Type == ShipType.SPREAD)
             {
-                StartStandardOptionMove(false);
+                StartOptionMove(false);
             }
         }
 
