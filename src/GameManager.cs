@@ -3448,12 +3448,10 @@ public class GameManager : MonoBehaviour
 
     private void ChangeOptionValue(int direction)
     {
-        const int step = 5;
-
         if (selectedOptionsIndex == 0)
         {
             // AudioManager receives the raw sum. Clamping is left to its setter.
-            int bgmVolume = AudioManager.Instance.BgmVolumePercent + direction * step;
+            int bgmVolume = AudioManager.Instance.BgmVolumePercent + direction * VolumeStep;
             AudioManager.Instance.SetBgmVolumePercent(bgmVolume);
             AudioManager.Instance.PlayConfirmSe();
             UpdateMainMenuText();
@@ -3462,7 +3460,7 @@ public class GameManager : MonoBehaviour
 
         if (selectedOptionsIndex == 1)
         {
-            int seVolume = AudioManager.Instance.SeVolumePercent + direction * step;
+            int seVolume = AudioManager.Instance.SeVolumePercent + direction * VolumeStep;
             AudioManager.Instance.SetSeVolumePercent(seVolume);
             AudioManager.Instance.PlayConfirmSe();
             UpdateMainMenuText();
@@ -3663,18 +3661,16 @@ public class GameManager : MonoBehaviour
 
     private void ChangePauseSettingValue(int direction)
     {
-        const int step = 5;
-
         if (selectedPauseIndex == 0)
         {
-            int bgmVolume = AudioManager.Instance.BgmVolumePercent + direction * step;
+            int bgmVolume = AudioManager.Instance.BgmVolumePercent + direction * VolumeStep;
             AudioManager.Instance.SetBgmVolumePercent(bgmVolume);
             AudioManager.Instance.PlayConfirmSe();
             UpdatePauseMenuText();
         }
         else if (selectedPauseIndex == 1)
         {
-            int seVolume = AudioManager.Instance.SeVolumePercent + direction * step;
+            int seVolume = AudioManager.Instance.SeVolumePercent + direction * VolumeStep;
             AudioManager.Instance.SetSeVolumePercent(seVolume);
             AudioManager.Instance.PlayConfirmSe();
             UpdatePauseMenuText();
