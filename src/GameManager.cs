@@ -1337,10 +1337,10 @@ public class GameManager : MonoBehaviour
         float panelLeftX = 295f;
         float panelCenterX = panelLeftX + sideUiWidth * 0.5f;
         // 右側UI領域を超えない位置にclampする。
-        float paletteFrameWidth = 640f;
+        float panelRightX = 640f;
         float halfDecorationWidth = Mathf.Max(0f, rightDecorationSize.x * 0.5f);
         float minX = panelLeftX + halfDecorationWidth;
-        float maxX = paletteFrameWidth - halfDecorationWidth;
+        float maxX = panelRightX - halfDecorationWidth;
         float x = panelCenterX + rightDecorationOffset.x;
         return new Vector2(minX <= maxX ? Mathf.Clamp(x, minX, maxX) : x, rightDecorationOffset.y);
     }
