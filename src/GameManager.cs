@@ -2113,22 +2113,22 @@ public class GameManager : MonoBehaviour
         // of the loop to show the hit.
         float cycle = Mathf.Max(0.9f, shipData.ShotInterval * 3.2f);
         float normalized = Mathf.Repeat(shipAttackDemoTimer, cycle) / cycle;
-        bool hitPhase = normalized < 0.78f || normalized > 0.94f;
+        bool enemiesVisible = normalized < 0.78f || normalized > 0.94f;
         float count = Mathf.Max(1, shipData.ProjectileCount);
 
         if (shipData.CanPierce)
         {
-            SetDemoEnemy(0, new Vector2(0f, 54f), hitPhase);
-            SetDemoEnemy(1, new Vector2(0f, 8f), hitPhase);
+            SetDemoEnemy(0, new Vector2(0f, 54f), enemiesVisible);
+            SetDemoEnemy(1, new Vector2(0f, 8f), enemiesVisible);
             SetDemoBullet(0, Vector2.Lerp(new Vector2(0f, -62f), new Vector2(0f, 70f), normalized), 0f, new Vector2(1.15f, 1.35f));
             return;
         }
 
         if (count >= 3f)
         {
-            SetDemoEnemy(0, new Vector2(-74f, 46f), hitPhase);
-            SetDemoEnemy(1, new Vector2(0f, 62f), hitPhase);
-            SetDemoEnemy(2, new Vector2(74f, 46f), hitPhase);
+            SetDemoEnemy(0, new Vector2(-74f, 46f), enemiesVisible);
+            SetDemoEnemy(1, new Vector2(0f, 62f), enemiesVisible);
+            SetDemoEnemy(2, new Vector2(74f, 46f), enemiesVisible);
 
             SetDemoBullet(0, Vector2.Lerp(new Vector2(0f, -62f), new Vector2(-78f, 40f), normalized), 10f, Vector2.one);
             SetDemoBullet(1, Vector2.Lerp(new Vector2(0f, -62f), new Vector2(0f, 54f), normalized), 0f, Vector2.one);
@@ -2136,7 +2136,7 @@ public class GameManager : MonoBehaviour
             return;
         }
 
-        SetDemoEnemy(0, new Vector2(0f, 60f), hitPhase);
+        SetDemoEnemy(0, new Vector2(0f, 60f), enemiesVisible);
         SetDemoBullet(0, Vector2.Lerp(new Vector2(0f, -62f), new Vector2(0f, 52f), normalized), 0f, Vector2.one);
     }
 
