@@ -2447,7 +2447,7 @@ public class GameManager : MonoBehaviour
 
         if (defenseWall != null)
         {
-            float defenseRate = defenseGauge / 100f;
+            float defenseRate = (float)defenseGauge / MaxDefenseGauge;
             defenseWall.SetDefenseRate(defenseRate);
         }
     }
