@@ -6,7 +6,6 @@ using UnityEngine;
 /// </summary>
 public static class Stage2Data
 {
-    // Assets/Scripts/STAGE2/Stage2Data.cs
     // 2面データを生成する。
     public static StageData Create()
     {
